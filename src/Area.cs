@@ -54,7 +54,7 @@ namespace ColorStatusExecutableAction
         public string MonitorColorText
         {
             get => MonitorColor.ToString();
-            set => MonitorColor = (Color)ColorConverter.ConvertFromString(value);
+            set => MonitorColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(value);
         }
 
         [JsonIgnore]

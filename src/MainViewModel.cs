@@ -73,7 +73,7 @@ namespace ColorStatusExecutableAction
         public AvailableActions AvailableActions
         {
             get => availableActions;
-            set => SetAndRaise(ref availableActions, value);
+            set { SetAndRaise(ref availableActions, value); OnMatchCanDo.Instance.AvailableActions = value; }
         }
 
         /// <summary>

@@ -247,9 +247,9 @@ public partial class CheckComboBox : UserControl
     {
         // SelectedItems is used when it is set; otherwise the checked wrappers are used. With
         // nothing selected, or neither list present, the summary is an empty string.
-        if (SelectedItems?.Cast<object>() ?? internalItems?
+        if ((SelectedItems?.Cast<object>() ?? internalItems?
                                               .Where(i => i.IsSelected)
-                                              .Select(i => i.Item)
+                                              .Select(i => i.Item))
            is { } selectedItems && selectedItems.Any())
         {
             PART_TextBlock.Text = string.Join(

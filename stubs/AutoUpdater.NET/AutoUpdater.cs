@@ -63,7 +63,8 @@ namespace AutoUpdaterDotNET
                 args.Error = e;
             }
 
-            CheckForUpdateEvent?.Invoke(args);
+            // Raised on the UI thread, where its handler shows its messages and may shut down.
+            Application.Current.Dispatcher.Invoke(() => CheckForUpdateEvent?.Invoke(args));
         }
 
         /// <summary>

@@ -361,7 +361,7 @@ public partial class CheckComboBox : UserControl
                 // letter, comparing case-insensitively through invariant lowercasing.
                 InternalItem? ii = PART_ListView.Items.Cast<InternalItem>()
                                                 .FirstOrDefault(ii => char.ToLower(
-                                                                          ii.Item.ToString()![0],
+                                                                          (ii.Item?.ToString() ?? "").FirstOrDefault(),
                                                                           System.Globalization.CultureInfo
                                                                               .InvariantCulture) ==
                                                                       character.Value);

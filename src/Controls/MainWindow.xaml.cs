@@ -56,12 +56,15 @@ public partial class MainWindow : FluentWindow
 
     private void OnClosing(object? sender, CancelEventArgs e)
     {
+        // A maximized or minimized window saves its restore bounds, so that restoring down
+        // returns to the normal size and place. A normal window records its rendered size
+        // rather than the requested Width and Height.
+        Rect bounds = WindowState == WindowState.Normal ? new Rect(Left, Top, ActualWidth, ActualHeight) : RestoreBounds;
         LocalSettings.Default.WindowState   = WindowState;
-        LocalSettings.Default.WindowTop     = Top;
-        LocalSettings.Default.WindowLeft    = Left;
-        // The actual sizes record the rendered size rather than the requested Width and Height.
-        LocalSettings.Default.WindowWidth   = ActualWidth;
-        LocalSettings.Default.WindowHeight  = ActualHeight;
+        LocalSettings.Default.WindowTop     = bounds.Top;
+        LocalSettings.Default.WindowLeft    = bounds.Left;
+        LocalSettings.Default.WindowWidth   = bounds.Width;
+        LocalSettings.Default.WindowHeight  = bounds.Height;
         LocalSettings.Default.Save();
     }
 

@@ -21,6 +21,10 @@ namespace ColorStatusExecutableAction.Controls.Settings
     /// </summary>
     public partial class InfoSettingsPage : UserControl
     {
+        // The text as first shown, kept so that a click during the swap restores it and not the
+        // swapped text.
+        private string originalSoftwareInformationText;
+
         public InfoSettingsPage()
         {
             this.InitializeComponent();
@@ -71,7 +75,7 @@ namespace ColorStatusExecutableAction.Controls.Settings
             transform.BeginAnimation(RotateTransform.AngleProperty, new DoubleAnimation(980, 0, TimeSpan.FromSeconds(3)));
 
             var textBlock = (TextBlock)sender;
-            var oldText = textBlock.Text;
+            var oldText = originalSoftwareInformationText ??= textBlock.Text;
             // ConfigureAwait(true) resumes on the UI thread, which changing the TextBlock
             // requires. The text changes once the spin ends and is restored three seconds later.
             await Task.Delay(3 * 1000).ConfigureAwait(true);

@@ -313,9 +313,9 @@ public partial class CheckComboBox : UserControl
         {
             // Acts only when a row container has focus; when focus is elsewhere the key changes no
             // state.
-            if (Keyboard.FocusedElement is ListViewItem { DataContext: InternalItem des })
+            if (Keyboard.FocusedElement is ListViewItem { DataContext: InternalItem focusedItem })
             {
-                des.IsSelected = !des.IsSelected;
+                focusedItem.IsSelected = !focusedItem.IsSelected;
             }
 
             e.Handled = true;

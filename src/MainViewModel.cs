@@ -775,7 +775,7 @@ namespace ColorStatusExecutableAction
                     using (MemoryStream ms = new MemoryStream())
                     {
                         imageToHandle.MonitorAreaScreenshot.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                        attachments.Add(new { Name = $"image.png", Type = "image/png", Data = Convert.ToBase64String(ms.ToArray()) });
+                        attachments.Add(new { Name = "image.png", Type = "image/png", Data = Convert.ToBase64String(ms.ToArray()) });
                     }
                 }
 
@@ -796,7 +796,7 @@ namespace ColorStatusExecutableAction
                     using (MemoryStream ms = new MemoryStream())
                     {
                         imageToHandle.MonitorAreaScreenshot.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                        attachments.Add(new { Name = $"image.png", Type = "image/png", Data = Convert.ToBase64String(ms.ToArray()) });
+                        attachments.Add(new { Name = "image.png", Type = "image/png", Data = Convert.ToBase64String(ms.ToArray()) });
                     }
                 }
 
@@ -815,7 +815,7 @@ namespace ColorStatusExecutableAction
                     using (MemoryStream ms = new MemoryStream())
                     {
                         imageToHandle.MonitorAreaScreenshot.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                        attachments.Add(new { Name = $"image.png", Type = "image/png", Data = Convert.ToBase64String(ms.ToArray()) });
+                        attachments.Add(new { Name = "image.png", Type = "image/png", Data = Convert.ToBase64String(ms.ToArray()) });
                     }
                 }
 

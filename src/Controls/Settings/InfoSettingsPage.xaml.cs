@@ -35,11 +35,11 @@ namespace ColorStatusExecutableAction.Controls.Settings
             // Absolute links open as given. Relative ones are resolved against the application's
             // assembly directory, so a plain file name opens the file beside the executable.
             // UseShellExecute lets the shell pick the handler for both URLs and files.
-            var newProcess = new System.Diagnostics.ProcessStartInfo(e.Uri.IsAbsoluteUri ? e.Uri.AbsoluteUri : System.IO.Path.Combine(App.ApplicationBase.AssemblyInformation.Directory, e.Uri.OriginalString))
+            var startInfo = new System.Diagnostics.ProcessStartInfo(e.Uri.IsAbsoluteUri ? e.Uri.AbsoluteUri : System.IO.Path.Combine(App.ApplicationBase.AssemblyInformation.Directory, e.Uri.OriginalString))
             {
                 UseShellExecute = true
             };
-            System.Diagnostics.Process.Start(newProcess);
+            System.Diagnostics.Process.Start(startInfo);
             // Marks the navigation as handled so no other handler acts on it.
             e.Handled = true;
         }
